@@ -13,8 +13,7 @@ namespace ZenneLio
         /// </summary>
         public Result Execute(ExternalCommandData data, ref string message, ElementSet elements)
         {
-            UIDocument ui = data.Application.ActiveUIDocument;
-            Document doc = ui == null ? null : ui.Document;
+            Document doc = data.Application.ActiveUIDocument?.Document;
             if (doc == null)
             {
                 TaskDialog.Show("Витрима", "Откройте проект.");

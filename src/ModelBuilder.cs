@@ -6,10 +6,8 @@ using System.Linq;
 
 namespace ZenneLio
 {
-    /// <summary>
-    /// Builds the plan in the caller's transaction; nothing is caught, so what Revit refuses rolls
-    /// the whole import back.
-    /// </summary>
+    // Builds the plan in the caller's transaction; nothing is caught, so what Revit refuses rolls
+    // the whole import back.
     public static class ModelBuilder
     {
         const double DefaultWallHeightM = 2.7;
@@ -94,8 +92,8 @@ namespace ZenneLio
                     continue;
                 }
                 XYZ at = Point(dto.Center, z);
-                Location location = doc.Create.NewFamilyInstance(at, symbol, level, StructuralType.NonStructural).Location;
-                location.Rotate(Line.CreateBound(at, at + XYZ.BasisZ), dto.RotationCcwDeg * Math.PI / 180);
+                FamilyInstance instance = doc.Create.NewFamilyInstance(at, symbol, level, StructuralType.NonStructural);
+                instance.Location.Rotate(Line.CreateBound(at, at + XYZ.BasisZ), dto.RotationCcwDeg * Math.PI / 180);
                 report.Furniture++;
             }
         }
@@ -123,7 +121,7 @@ namespace ZenneLio
 
         static IEnumerable<T> Items<T>(List<T> list) => list ?? [];
 
-        static XYZ Point(PointDto point, double z) => new XYZ(Feet(point.X), Feet(point.Y), z);
+        static XYZ Point(PointDto point, double z) => new(Feet(point.X), Feet(point.Y), z);
 
         static double Feet(double metres) => metres / 0.3048;
     }

@@ -12,7 +12,7 @@ public class ZenneLioTests
     [Fact]
     public void ImportBuildsThePlanWithItsMapping()
     {
-        string plan = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../plan.json");
+        string plan = Data("plan.json");
         ExchangeFile file = ExchangeJson.Read<ExchangeFile>(File.ReadAllText(plan));
         Document doc = Project();
         BuildReport report = ModelBuilder.Build(doc, file, LoadMapping(plan));
@@ -38,7 +38,7 @@ public class ZenneLioTests
     [Fact]
     public void LoadMappingSkipsANullMappingForThePlansOwn()
     {
-        Assert.Equal("plan", LoadMapping(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../fallback/plan.json")).Walls["k"]);
+        Assert.Equal("plan", LoadMapping(Data("fallback/plan.json")).Walls["k"]);
     }
 
     [Fact]
@@ -51,6 +51,8 @@ public class ZenneLioTests
 
     // The test mapping names the second wall type, not the first.
     static Document Project(params string[] more) => Document.Load(new[] { "OST_Walls;;Inner", "OST_Walls;;Outer", "OST_Floors;;", "OST_Doors;Door;900", "OST_Furniture;Sofa;" }.Concat(more).ToArray());
+
+    static string Data(string name) => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../..", name);
 
     static MappingFile LoadMapping(string plan) => (MappingFile)Call(typeof(ImportJalviniaCommand), "LoadMapping", plan);
 

@@ -72,8 +72,8 @@ namespace Autodesk.Revit.Creation
     {
         internal DB.Document Owner;
         public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Level level, StructuralType structuralType) => NewFamilyInstance(location, symbol, null, level, structuralType);
-        public Opening NewOpening(Wall wall, XYZ pntStart, XYZ pntEnd) => Owner.Add(new Opening { Host = wall, BoundaryRect = new[] { pntStart, pntEnd }, Shape = pntStart + " " + pntEnd });
-        public Room NewRoom(Level level, UV point) => Owner.Add(new Room { LevelId = level.Id, Location = new LocationPoint { Point = new XYZ(point.U, point.V, level.Elevation) } });
+        public Opening NewOpening(Wall wall, XYZ pntStart, XYZ pntEnd) => Owner.Add(new Opening { BoundaryRect = [pntStart, pntEnd], Shape = "in " + wall.Id + " " + pntStart + " " + pntEnd });
+        public Room NewRoom(Level level, UV point) => Owner.Add(new Room { LevelId = level.Id, Location = new LocationPoint { Point = new(point.U, point.V, level.Elevation) } });
 
         // Refuses an inactive symbol, as Revit does.
         public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Element host, Level level, StructuralType structuralType) => symbol.IsActive
@@ -123,7 +123,7 @@ namespace Autodesk.Revit.DB
             return element;
         }
 
-        // The stand-in's own: loads "category;family;type" lines; an unknown category gives none.
+        // The stand-in's own: loads "category;family;type" lines, an unknown category as none.
         public static Document Load(params string[] types)
         {
             Document document = new();
@@ -137,7 +137,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    // RollBack drops what was made since Start.
+    // RollBack, or Dispose while started, drops what was made since Start.
     public class Transaction(Document document, string name) : IDisposable
     {
         int start;
@@ -157,7 +157,10 @@ namespace Autodesk.Revit.DB
             return status = TransactionStatus.RolledBack;
         }
 
-        public void Dispose() { }
+        public void Dispose()
+        {
+            if (status == TransactionStatus.Started) RollBack();
+        }
     }
 
     public class FilteredElementCollector : List<Element>
@@ -181,7 +184,7 @@ namespace Autodesk.Revit.DB
         public Category Category { get; internal set; }
         public ElementId LevelId { get; internal set; }
         public Location Location { get; internal set; }
-        public Parameter get_Parameter(BuiltInParameter parameterId) => parameters.TryGetValue(parameterId, out Parameter found) ? found : parameters[parameterId] = new Parameter();
+        public Parameter get_Parameter(BuiltInParameter parameterId) => parameters.TryGetValue(parameterId, out Parameter found) ? found : parameters[parameterId] = new();
         public override string ToString() => string.Join(" ", new object[] { Id, GetType().Name, Name, LevelId, Location, Shape }.Concat(parameters.Select(p => p.Key + " " + p.Value.Value)));
     }
 
@@ -229,7 +232,6 @@ namespace Autodesk.Revit.DB
 
     public class Opening : Element
     {
-        public Element Host { get; internal set; }
         public IList<XYZ> BoundaryRect { get; internal set; }
     }
 
@@ -263,7 +265,7 @@ namespace Autodesk.Revit.DB
     public class Line : Curve
     {
         public XYZ Direction => (Ends[1] - Ends[0]) * (1 / Ends[1].DistanceTo(Ends[0]));
-        public static Line CreateBound(XYZ endpoint1, XYZ endpoint2) => endpoint1.DistanceTo(endpoint2) < 1 / 256.0 ? throw new ArgumentException("Curve length is too small.") : new Line { Ends = new[] { endpoint1, endpoint2 } };
+        public static Line CreateBound(XYZ endpoint1, XYZ endpoint2) => endpoint1.DistanceTo(endpoint2) < 1 / 256.0 ? throw new ArgumentException("Curve length is too small.") : new Line { Ends = [endpoint1, endpoint2] };
     }
 
     public class CurveLoop : List<Curve>
@@ -277,9 +279,9 @@ namespace Autodesk.Revit.DB
     {
         public static XYZ BasisZ { get; } = new(0, 0, 1);
         public double DistanceTo(XYZ source) => Math.Sqrt(Math.Pow(X - source.X, 2) + Math.Pow(Y - source.Y, 2) + Math.Pow(Z - source.Z, 2));
-        public static XYZ operator +(XYZ left, XYZ right) => new XYZ(left.X + right.X, left.Y + right.Y, left.Z + right.Z);
+        public static XYZ operator +(XYZ left, XYZ right) => new(left.X + right.X, left.Y + right.Y, left.Z + right.Z);
         public static XYZ operator -(XYZ left, XYZ right) => left + right * -1;
-        public static XYZ operator *(XYZ left, double value) => new XYZ(left.X * value, left.Y * value, left.Z * value);
+        public static XYZ operator *(XYZ left, double value) => new(left.X * value, left.Y * value, left.Z * value);
         public override string ToString() => $"({X:0.###}, {Y:0.###}, {Z:0.###})";
     }
 }
