@@ -87,9 +87,9 @@ namespace ZenneLio
                     // transaction, so a failure anywhere leaves the project unchanged and the
                     // import is a single undo step.
                     BuildReport report = ModelBuilder.Build(doc, file, mapping);
-                    t.Commit();
-                    // The report is shown only after Commit, so a commit that throws is reported
-                    // as a failure instead of a success.
+                    if (t.Commit() != TransactionStatus.Committed) throw new InvalidOperationException("Revit отменил изменения.");
+                    // The report is shown only after Commit, so a commit that throws or rolls back
+                    // is reported as a failure instead of a success.
                     ShowReport(report);
                     return Result.Succeeded;
                 }

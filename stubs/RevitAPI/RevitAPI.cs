@@ -96,10 +96,7 @@ namespace Autodesk.Revit.DB
         public override string ToString() => Value.ToString();
     }
 
-    public record Category(ElementId Id)
-    {
-        public static Category GetCategory(Document document, BuiltInCategory categoryId) => new(new ElementId(categoryId));
-    }
+    public record Category(ElementId Id);
 
     public class Parameter
     {
@@ -130,7 +127,7 @@ namespace Autodesk.Revit.DB
             foreach (string[] type in types.Select(line => line.Split(';')))
             {
                 ElementType loaded = document.Add<ElementType>(type[0] == "OST_Walls" ? new WallType() : type[0] == "OST_Floors" ? new FloorType() : new FamilySymbol());
-                loaded.Category = Enum.TryParse(type[0], out BuiltInCategory category) ? Category.GetCategory(document, category) : null;
+                loaded.Category = Enum.TryParse(type[0], out BuiltInCategory category) ? new Category(new ElementId(category)) : null;
                 (loaded.FamilyName, loaded.Name) = (type[1], type[2]);
             }
             return document;
